@@ -504,7 +504,7 @@ namespace UCT
             public bool GreacfulShutDown(bool reboot)
             {
                 LogManager.WriteOperation(LogLevel.DETAILED, "Attempting graceful shutdown", LogInteraction.FWOperation);
-                PowerState state = reboot ? PowerState.MasterBusResetGraceful : PowerState.OffSoftGraceful;
+                PowerState state = reboot ? PowerState.GracefulReset : PowerState.GracefulOff;
                 return ChangePowerState(state) == 0;
             }
 

@@ -1,8 +1,4 @@
-using Intel.Manageability;
-using Intel.Manageability.Services.Public.KVM;
-using Intel.Manageability.Exceptions;
 using System.ComponentModel;
-using Intel.Manageability.Services.Public;
 
 namespace UCT.Utils
 {

@@ -14,7 +14,7 @@ using UCT.Properties;
 namespace UCT.Utils
 {
 
-    internal class Utilities
+    internal static class Utilities
     {
         private const string SPECIAL_CHARS = "! @ # $ % ^ & * ( ) - _ + = [ ] { } \\ | ; ' ` ~ < > . / ?";
         private const string INVALID_USERNAME_CHARS = ": , < > &";
@@ -31,7 +31,7 @@ namespace UCT.Utils
         /// </summary>
         /// <param name="eValue">The value to get the description for.</param>
         /// <returns>String containing the printable description.</returns>
-        internal static string GetEnumDescription(Enum eValue)
+        internal static string GetEnumDescription(this Enum eValue)
         {
             //Get the detail
             FieldInfo fieldInfo = eValue.GetType().GetField(eValue.ToString());
@@ -60,11 +60,10 @@ namespace UCT.Utils
         /// <param name="parent">The calling form as a Control</param>
         internal static void DisplayHelpDocument(Control parent)
         {
-            // Execution continues after the error message, so Help.ShowHelp is still called with
-            // the missing file.
             if (!File.Exists(HELP_FILE_NAME))
             {
                 MessageManager.ShowErrorMessage("User Consent Tool help file does not exist.", "Help File Not Found");
+                return;
             }
             // The relative name resolves against the current working directory, not the
             // executable's folder.

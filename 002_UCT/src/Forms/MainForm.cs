@@ -41,8 +41,13 @@ namespace UCT.Forms
             proxyHostTextBox.Text = Settings.Default.PROXY_HOSTNAME;
             proxyPortTextBox.Text = Settings.Default.PROXY_PORT;
             proxyUserTextBox.Text = Settings.Default.PROXY_USERNAME;
-            LogManager.WriteOperation(LogLevel.BASIC, Resources.LOADING_DEFAULT_SETTINGS, LogInteraction.Information);
             SetConnected(false);
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            LogManager.WriteOperation(LogLevel.BASIC, Resources.LOADING_DEFAULT_SETTINGS, LogInteraction.Information);
         }
 
         private void RunOnWindow(Action action)

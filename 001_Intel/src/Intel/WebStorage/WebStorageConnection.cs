@@ -166,12 +166,12 @@ namespace Intel.WebStorage
                         throw new WebStorageException("Invalid Argument - Username is null or an empty string.");
                     }
                 }
-                _changed = _changed || _username != value;
-                _username = value;
-                if (_username.Length > MAX_USERNAME_LENGTH)
+                if (value.Length > MAX_USERNAME_LENGTH)
                 {
                     throw new WebStorageException("Invalid Argument - Username can contain up to 32 characters.");
                 }
+                _changed = _changed || _username != value;
+                _username = value;
             }
         }
 
@@ -458,7 +458,8 @@ namespace Intel.WebStorage
                 ValidateArgument(subdirectory, "Subdirectory");
             }
             Uri requestUri = GetURI(directory, subdirectory, fileName);
-            Send(HttpRequestMethod.DELETE, requestUri, null, null);
+            // An empty body lets Mono's handler send the request again with the Digest answer.
+            Send(HttpRequestMethod.DELETE, requestUri, new byte[0], 0);
         }
 
         /// <summary>
@@ -585,7 +586,7 @@ namespace Intel.WebStorage
         private HttpClientHandler CreateHttpHandler()
         {
             CredentialCache myCache = null;
-            HttpClientHandler httpHandler = new HttpClientHandler();
+            WebRequestHandler httpHandler = new WebRequestHandler();
             httpHandler.PreAuthenticate = true;
 
             httpHandler.ClientCertificateOptions = ClientCertificateOption.Manual;
@@ -593,6 +594,16 @@ namespace Intel.WebStorage
             if (_options.ClientCertificate != null)
             {
                 httpHandler.ClientCertificates.Add(_options.ClientCertificate);
+            }
+            ServerCertificateValidationCallback validate = _options.ServerCertificateValidationCallback;
+            if (validate != null)
+            {
+                httpHandler.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => validate(certificate, errors);
+                // Mono's handler does not pass its callback on to its requests; the process-wide one does.
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback = httpHandler.ServerCertificateValidationCallback;
+                }
             }
 
             switch (_auth)

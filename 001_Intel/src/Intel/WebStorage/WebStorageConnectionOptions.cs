@@ -129,13 +129,11 @@ namespace Intel.WebStorage
                     return;
                 }
 
-                // Stored before the length check, so an over-long name stays set even though the
-                // setter throws.
-                _proxyUser = value;
-                if (_proxyUser.Length > MAX_USERNAME_LENGTH)
+                if (value.Length > MAX_USERNAME_LENGTH)
                 {
                     throw new WebStorageException("Invalid Argument - Username can contain up to 32 characters.");
                 }
+                _proxyUser = value;
             }
         }
 

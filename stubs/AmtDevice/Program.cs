@@ -1,4 +1,4 @@
-// Stand-in written for this project: a plain imitation of a managed PC's Intel AMT firmware for
+// Stand-in written for this project: a plain imitation of a managed PC's firmware for
 // running and testing the UCT. WS-Management on 127.0.0.1:16992 (HTTP) and 16993 (HTTPS) with HTTP
 // Digest authentication, /amt-storage/ handed to StorageEndpoint, and an optional HTTP proxy.
 using System.Collections.Concurrent;

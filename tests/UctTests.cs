@@ -13,15 +13,23 @@ using Xunit;
 /// <summary>
 /// The UCT jobs through LogicLayer and TargetSystem, as the main window joins them, against the stand-in.
 /// </summary>
-public class UctTests
+public class UctTests : IDisposable
 {
     private const string OK = "Operation completed successfully.";
+    private readonly LogicLayer logic = new LogicLayer();
 
-    private static LogicLayer Connect(LogicLayer logic = null)
+    private LogicLayer Connect()
     {
-        logic = logic ?? new LogicLayer();
         logic.Connect(new Connection { HostName = "127.0.0.1", UserName = "admin", Password = "P@ssw0rd1".ConvertToSecureString() });
         return logic;
+    }
+
+    /// <summary>
+    /// Stops the pollers, so that they do not go on against the next test's stand-in.
+    /// </summary>
+    public void Dispose()
+    {
+        logic.Disconnect();
     }
 
     private static void WaitFor(Func<bool> condition, int seconds = 15)
@@ -62,10 +70,9 @@ public class UctTests
     {
         using (new StandIn())
         {
-            var logic = new LogicLayer();
             PowerState? power = null;
             logic.PowerStateChanged = state => power = state;
-            var properties = Connect(logic).GetSystemProperties();
+            var properties = Connect().GetSystemProperties();
             Assert.Equal("11.8.50", properties["CodeVersion"]);
             Assert.Equal("On", properties["PowerState"]);
             Assert.Equal("All", properties["OptInPolicy"]);
@@ -82,10 +89,9 @@ public class UctTests
     public void ConnectRefusesAWrongPasswordAndAMissingFirmware()
     {
         var connection = new Connection { HostName = "127.0.0.1", UserName = "admin", Password = "Wr0ng!pass".ConvertToSecureString() };
-        Assert.Equal(Resources.FAILED_TO_CONNECT + " 127.0.0.1. Unable to connect to the remote server", Assert.Throws<UCTException>(() => new LogicLayer().Connect(connection)).Message);
+        Assert.Equal(Resources.FAILED_TO_CONNECT + " 127.0.0.1. Unable to connect to the remote server", Assert.Throws<UCTException>(() => logic.Connect(connection)).Message);
         using (new StandIn())
         {
-            var logic = new LogicLayer();
             Assert.StartsWith(Resources.FAILED_TO_CONNECT, Assert.Throws<UCTException>(() => logic.Connect(connection)).Message);
             Assert.False(logic.Connected);
         }
@@ -96,10 +102,9 @@ public class UctTests
     {
         using (var device = new StandIn())
         {
-            var logic = new LogicLayer();
             OptInState? state = null;
             logic.OptInStateChanged = s => state = s;
-            Connect(logic);
+            Connect();
             Assert.Equal(Resources.USER_CONSENT_SUCCESS_MESSAGE, logic.StartConsent());
             WaitFor(() => state == OptInState.Displayed);
             string code = Regex.Match(device.Output, @"code\D*(\d{6})").Groups[1].Value;
@@ -137,10 +142,9 @@ public class UctTests
     {
         using (new StandIn())
         {
-            var logic = new LogicLayer();
             PowerState? power = null;
             logic.PowerStateChanged = state => power = state;
-            Connect(logic);
+            Connect();
             Assert.Equal(OK, logic.GracefulShutdown(false));
             WaitFor(() => power == PowerState.SoftOff);
             Assert.Equal(OK, logic.ChangePowerState(PowerState.On));
@@ -153,7 +157,7 @@ public class UctTests
     {
         using (new StandIn())
         {
-            var logic = Connect();
+            Connect();
             logic.SetDefaultMonitor(DefaultScreen.Secondary);
             Assert.Equal("Secondary", logic.GetSystemProperties()["DefaultMonitor"]);
             logic.SetNextDefaultMonitor();
@@ -172,7 +176,7 @@ public class UctTests
     {
         using (new StandIn("--version", "6.0.0"))
         {
-            var logic = Connect();
+            Connect();
             Assert.Equal(Resources.THIRDSCREEN_NOTSUPPORTED_ERROR, Fails(() => logic.SetDefaultMonitor(DefaultScreen.Third)));
             Assert.Equal(Resources.SET_TIMEOUT_NOTSUPPRTED_ERROR, Fails(() => logic.SetCodeTimeout("60")));
             logic.SetNextDefaultMonitor();
@@ -185,10 +189,9 @@ public class UctTests
     {
         using (new StandIn("--wired-down"))
         {
-            var logic = new LogicLayer();
             LinkControl? control = null;
             logic.WirelessStateChanged = (linkControl, linkPreference) => control = linkControl;
-            Connect(logic);
+            Connect();
             Assert.Equal(LinkInterface.Wireless, logic.LinkInterface);
             WaitFor(() => control == LinkControl.Host);
             Assert.Equal(OK, logic.SetLinkPreference(LinkControl.ME));

@@ -140,6 +140,10 @@ namespace UCT
             WriteLog(LogLevel.BASIC, Resources.CANCEL_CONNECTION_PROGRESS_BAR_MESSAGE + _hostName, LogInteraction.Information);
             _targetSystem.StartLinkPreferenceThread(false);
             _targetSystem.StartPolling(false);
+            _targetSystem.SetDefaultOptInState();
+            _targetSystem.SetDefaultPowerState();
+            UpdatePowerState(_targetSystem.GetPowerState());
+            UpdateOptInState(_targetSystem.GetOptInState());
             _targetSystem.Dispose();
             _targetSystem = null;
         }

@@ -67,7 +67,7 @@ namespace UCT.Forms
             if (!connected)
             {
                 propertiesListView.Items.Clear();
-                powerStateLabel.Text = consentStateLabel.Text = linkControlLabel.Text = linkPreferenceLabel.Text = Resources.NOT_AVAILABLE;
+                linkControlLabel.Text = linkPreferenceLabel.Text = Resources.NOT_AVAILABLE;
             }
         }
 

@@ -163,9 +163,7 @@ namespace UCT
                 OptInState state = _targetSystem.GetOptInState();
                 if (state == OptInState.Received || state == OptInState.InSession)
                     throw new UCTException(Resources.USER_CONSENT_ALREADY_OBTAINED);
-                uint returnValue = _targetSystem.StartConsent();
-                if (returnValue != 0)
-                    throw new UCTException(string.Format(Resources.STARTING_USER_CONSENT_FAILED_ERROR_CODE, returnValue));
+                CheckReturnValue(_targetSystem.StartConsent(), Resources.STARTING_USER_CONSENT_FAILED_ERROR_CODE);
                 return Resources.USER_CONSENT_SUCCESS_MESSAGE;
             });
         }
@@ -178,9 +176,7 @@ namespace UCT
                     throw new UCTException(string.Format(Resources.EMPTY_FIELD_ERROR, "Code"));
                 if (!uint.TryParse(code, out uint value))
                     throw new UCTException(Resources.ILLEGAL_PORT_FORMAT);
-                uint returnValue = _targetSystem.SendCode(value);
-                if (returnValue != 0)
-                    throw new UCTException(string.Format(Resources.OPERATION_FAILED_ERROR_MESSAGE, returnValue));
+                CheckReturnValue(_targetSystem.SendCode(value), Resources.OPERATION_FAILED_ERROR_MESSAGE);
                 return Resources.USER_CONSENT_SUCCESS_MESSAGE;
             });
         }
@@ -195,9 +191,7 @@ namespace UCT
                 if (_targetSystem.GetOptInState() == OptInState.NotStarted)
                     throw new UCTException(Resources.CANCEL_USER_CONSENT_IN_SESSION_MESSAGE);
                 _targetSystem.StartLinkPreferenceThread(false);
-                uint returnValue = _targetSystem.CancelConsent();
-                if (returnValue != 0)
-                    throw new UCTException(string.Format(Resources.CANCEL_USER_CONSENT_FAILURE_ERROR_CODE, returnValue));
+                CheckReturnValue(_targetSystem.CancelConsent(), Resources.CANCEL_USER_CONSENT_FAILURE_ERROR_CODE);
                 return string.Format(Resources.CANCEL_USER_CONSENT_SUCCESS, OptInState.NotStarted.GetEnumDescription());
             });
         }
@@ -207,9 +201,7 @@ namespace UCT
             return Run(() =>
             {
                 WriteLog(LogLevel.BASIC, Resources.PERFORMING_POWER_OPERATION_LOG + ": " + state, LogInteraction.Information);
-                uint returnValue = _targetSystem.ChangePowerState(state);
-                if (returnValue != 0)
-                    throw new UCTException(string.Format(Resources.OPERATION_FAILED_ERROR_MESSAGE, returnValue));
+                CheckReturnValue(_targetSystem.ChangePowerState(state), Resources.OPERATION_FAILED_ERROR_MESSAGE);
                 return Resources.OPERATION_COMPLETED_SUCCESSFULLY;
             });
         }
@@ -277,9 +269,7 @@ namespace UCT
             return Run(() =>
             {
                 WriteLog(LogLevel.DETAILED, "Invoke AMT_EthernetPortSettings.SetLinkPreference( " + link.GetEnumDescription() + " )", LogInteraction.FWOperation);
-                uint returnValue = _targetSystem.SetLinkPreference(link, LinkPreferenceTimeout);
-                if (returnValue != 0)
-                    throw new UCTException(string.Format(Resources.OPERATION_FAILED_ERROR_MESSAGE, returnValue));
+                CheckReturnValue(_targetSystem.SetLinkPreference(link, LinkPreferenceTimeout), Resources.OPERATION_FAILED_ERROR_MESSAGE);
                 return Resources.OPERATION_COMPLETED_SUCCESSFULLY;
             });
         }
@@ -288,9 +278,7 @@ namespace UCT
         {
             return Run(() =>
             {
-                uint returnValue = _targetSystem.RestoreLinkProtection();
-                if (returnValue != 0)
-                    throw new UCTException(string.Format(Resources.OPERATION_FAILED_ERROR_MESSAGE, returnValue));
+                CheckReturnValue(_targetSystem.RestoreLinkProtection(), Resources.OPERATION_FAILED_ERROR_MESSAGE);
                 return Resources.OPERATION_COMPLETED_SUCCESSFULLY;
             });
         }
@@ -320,6 +308,15 @@ namespace UCT
                 worker.Dispose();
             };
             worker.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// A non-zero firmware return value fails the operation with the message that names it.
+        /// </summary>
+        private static void CheckReturnValue(uint returnValue, string message)
+        {
+            if (returnValue != 0)
+                throw new UCTException(string.Format(message, returnValue));
         }
 
         /// <summary>

@@ -157,14 +157,14 @@ public class WebStorageTests : IClassFixture<AmtDeviceFixture>, IDisposable
     public void Https_HandsTheCertificateCallbackToTheConnection()
     {
         string path = NewFile("secure.htm", 7000);
-        using (WebStorageConnection strict = Connect(secure: true))
-        {
-            Assert.ThrowsAny<WebStorageException>(() => strict.GetContent(null, null));
-        }
         using (WebStorageConnection selfSigned = Connect(secure: true, acceptSelfSignedCert: true))
         {
             selfSigned.Put(path, "tls", "files", (string)null);
             Assert.Equal(File.ReadAllBytes(path), selfSigned.Get("tls", "files", "secure.htm"));
+        }
+        using (WebStorageConnection strict = Connect(secure: true))
+        {
+            Assert.ThrowsAny<WebStorageException>(() => strict.GetContent(null, null));
         }
         int calls = 0;
         using (WebStorageConnection own = Connect(secure: true))

@@ -599,10 +599,14 @@ namespace Intel.WebStorage
             if (validate != null)
             {
                 httpHandler.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => validate(certificate, errors);
-                // Mono's handler does not pass its callback on to its requests; the process-wide one does.
+                // Mono's handler does not pass its callback on to its requests; the process-wide one does,
+                // for this connection's own requests to its host and port, and checks any other as usual.
                 if (Type.GetType("Mono.Runtime") != null)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = httpHandler.ServerCertificateValidationCallback;
+                    Uri host = _host;
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                        sender is HttpWebRequest request && request.RequestUri.Authority == host.Authority && request.Credentials == httpHandler.Credentials
+                            ? validate(certificate, errors) : errors == SslPolicyErrors.None;
                 }
             }
 

@@ -20,7 +20,9 @@ public class UctTests : IDisposable
 
     private LogicLayer Connect()
     {
-        logic.Connect(new Connection { HostName = "127.0.0.1", UserName = "admin", Password = "P@ssw0rd1".ConvertToSecureString() });
+        var connection = new Connection { HostName = "127.0.0.1", UserName = "admin", Password = "P@ssw0rd1".ConvertToSecureString() };
+        Assert.Null(LogicLayer.CheckConnectionFields(connection, "3128"));
+        logic.Connect(connection);
         return logic;
     }
 
@@ -78,6 +80,7 @@ public class UctTests : IDisposable
             Assert.Equal("All", properties["OptInPolicy"]);
             Assert.Equal("Primary", properties["DefaultMonitor"]);
             Assert.Equal("127.0.0.1", Settings.Default.HOST_NAME);
+            Assert.Equal("3128", Settings.Default.PROXY_PORT);
             WaitFor(() => power == PowerState.On);
             Assert.Contains(Resources.SUCCESSFULLY_CONNECTED_TO + " 127.0.0.1", File.ReadAllText(LogManager.LogFilePath));
             logic.Disconnect();
@@ -107,7 +110,10 @@ public class UctTests : IDisposable
             Connect();
             Assert.Equal(Resources.USER_CONSENT_SUCCESS_MESSAGE, logic.StartConsent());
             WaitFor(() => state == OptInState.Displayed);
-            string code = Regex.Match(device.Output, @"code\D*(\d{6})").Groups[1].Value;
+            logic.CancelConsent();
+            Assert.Equal(Resources.USER_CONSENT_SUCCESS_MESSAGE, logic.StartConsent());
+            WaitFor(() => Regex.Matches(device.Output, @"on screen: (\d{6})").Count == 2);
+            string code = Regex.Match(device.Output, @"on screen: (\d{6})", RegexOptions.RightToLeft).Groups[1].Value;
             Assert.Equal(string.Format(Resources.EMPTY_FIELD_ERROR, "Code"), Fails(() => logic.SendCode("")));
             Assert.Equal(string.Format(Resources.OPERATION_FAILED_ERROR_MESSAGE, 2066), Fails(() => logic.SendCode(code == "111111" ? "222222" : "111111")));
             Assert.Equal(Resources.USER_CONSENT_SUCCESS_MESSAGE, logic.SendCode(code));
@@ -140,7 +146,7 @@ public class UctTests : IDisposable
     [Fact]
     public void PowerStateFollowsGracefulShutdownAndChange()
     {
-        using (new StandIn())
+        using (var device = new StandIn())
         {
             PowerState? power = null;
             logic.PowerStateChanged = state => power = state;
@@ -149,6 +155,8 @@ public class UctTests : IDisposable
             WaitFor(() => power == PowerState.SoftOff);
             Assert.Equal(OK, logic.ChangePowerState(PowerState.On));
             WaitFor(() => power == PowerState.On);
+            device.Dispose();
+            WaitFor(() => power == PowerState.Unknown);
         }
     }
 
@@ -210,7 +218,8 @@ public class UctTests : IDisposable
         string folder = Path.Combine(Path.GetTempPath(), "uct-help-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         string opened = Path.Combine(folder, "opened.txt"), viewer = Path.Combine(folder, "viewer.sh");
-        File.WriteAllText(Path.Combine(folder, "UserConsentTool.chm"), "help");
+        string help = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserConsentTool.chm");
+        File.WriteAllText(help, "help");
         File.WriteAllText(viewer, "#!/bin/sh\necho \"$@\" > " + opened + "\n");
         Process.Start("chmod", "+x " + viewer).WaitForExit();
         string current = Directory.GetCurrentDirectory();
@@ -218,13 +227,15 @@ public class UctTests : IDisposable
         Directory.SetCurrentDirectory(folder);
         try
         {
-            Utilities.DisplayHelpDocument(null);
+            // On a thread of its own, so that a "help file does not exist" message box cannot hold the test.
+            new Thread(() => Utilities.DisplayHelpDocument(null)) { IsBackground = true }.Start();
             WaitFor(() => File.Exists(opened));
-            Assert.Contains("UserConsentTool.chm", File.ReadAllText(opened));
+            Assert.Contains(help, File.ReadAllText(opened));
         }
         finally
         {
             Directory.SetCurrentDirectory(current);
+            File.Delete(help);
         }
     }
 }

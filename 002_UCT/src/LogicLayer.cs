@@ -56,7 +56,7 @@ namespace UCT
 
         /// <summary>
         /// Checks the connection fields; returns the message for the first bad one, or null. Sets
-        /// ProxyPort from proxyPort when the proxy is used.
+        /// ProxyPort from proxyPort, also for the saved settings when the proxy is not used.
         /// </summary>
         public static string CheckConnectionFields(Connection connection, string proxyPort)
         {
@@ -91,10 +91,11 @@ namespace UCT
                     return Resources.ILLEGAL_ADDRESS_ERROR;
                 if (string.IsNullOrEmpty(proxyPort))
                     return string.Format(Resources.EMPTY_FIELD_ERROR, Resources.PROXY_PORT_STRING);
-                if (!ushort.TryParse(proxyPort, out ushort port))
+                if (!ushort.TryParse(proxyPort, out _))
                     return Resources.ILLEGAL_PORT_FORMAT;
-                connection.ProxyPort = port;
             }
+            if (ushort.TryParse(proxyPort, out ushort port))
+                connection.ProxyPort = port;
             return null;
         }
 

@@ -467,12 +467,13 @@ namespace UCT
                         catch (Exception)
                         {
                             // After the third counted failure the power state falls back to
-                            // Unknown, but no change event is raised here, so the application
-                            // keeps showing the last reported state.
+                            // Unknown.
                             if ((++logErrors) == 3)
                             {
                                 this.PowerState = PowerState.Unknown;
                                 logErrors = 0;
+                                if (PowerStateChangedEvent != null)
+                                    PowerStateChangedEvent();
                             }
                         }
                         _powerMutex.ReleaseMutex();
@@ -557,9 +558,9 @@ namespace UCT
             /// </summary>
             public uint CancelOptIn()
             {
-                optInServiceInstance = optInServiceRef.CreateMethodInput("CancelOptIn");
-                optInServiceInstance = optInServiceRef.InvokeMethod(optInServiceInstance);
-                return uint.Parse(optInServiceInstance.GetProperty("ReturnValue").ToString());
+                IManagedInstance input = optInServiceRef.CreateMethodInput("CancelOptIn");
+                IManagedInstance output = optInServiceRef.InvokeMethod(input);
+                return uint.Parse(output.GetProperty("ReturnValue").ToString());
             }
 
             /// <summary>
@@ -568,9 +569,9 @@ namespace UCT
             /// <returns>FW return code</returns>
             public uint StartOptIn()
             {
-                optInServiceInstance = optInServiceRef.CreateMethodInput("StartOptIn");
-                optInServiceInstance = optInServiceRef.InvokeMethod(optInServiceInstance);
-                return uint.Parse(optInServiceInstance.GetProperty("ReturnValue").ToString());
+                IManagedInstance input = optInServiceRef.CreateMethodInput("StartOptIn");
+                IManagedInstance output = optInServiceRef.InvokeMethod(input);
+                return uint.Parse(output.GetProperty("ReturnValue").ToString());
             }
 
             /// <summary>
@@ -595,10 +596,10 @@ namespace UCT
 
             public uint SendCode(uint code)
             {
-                optInServiceInstance = optInServiceRef.CreateMethodInput("SendOptInCode");
-                optInServiceInstance.SetProperty("OptInCode", code.ToString());
-                optInServiceInstance = optInServiceRef.InvokeMethod(optInServiceInstance);
-                return uint.Parse(optInServiceInstance.GetProperty("ReturnValue").ToString());
+                IManagedInstance input = optInServiceRef.CreateMethodInput("SendOptInCode");
+                input.SetProperty("OptInCode", code.ToString());
+                IManagedInstance output = optInServiceRef.InvokeMethod(input);
+                return uint.Parse(output.GetProperty("ReturnValue").ToString());
             }
 
             	public Dictionary<string, string> GetUCTParameters()
@@ -645,8 +646,7 @@ namespace UCT
                         catch (Exception ex)
                         {
                             // A connection failure resets the state at once without waiting for
-                            // three errors, and unlike the power and wireless pollers this one
-                            // raises the change event so the application sees Unknown.
+                            // three errors, and the change event lets the application see Unknown.
                             if ((++logErrors) == 3 || ex.Message == "Unable to connect to the remote server")
                             {
                                 this.OptInState = OptInState.Unknown;
@@ -690,8 +690,7 @@ namespace UCT
 
             internal void SetOptInTimeout(uint time)
             {
-                // Writes to the cached instance, which a poll or method call may have replaced
-                // since the last Get.
+                // Writes to the instance cached by the last Get, the poller's or GetUCTParameters'.
                 optInServiceInstance.SetProperty("OptInCodeTimeout", time.ToString());
                 optInServiceRef.Put(optInServiceInstance);
             }
@@ -877,6 +876,8 @@ namespace UCT
                                 this.LinkControl = LinkControl.None;
                                 LinkPreference = LinkControl.None;
                                 logerrors = 0;
+                                if (WirelessLinkChangedEvent != null)
+                                    WirelessLinkChangedEvent();
                             }
                         }
                         _wirelessMutex.ReleaseMutex();

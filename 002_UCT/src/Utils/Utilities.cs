@@ -60,14 +60,13 @@ namespace UCT.Utils
         /// <param name="parent">The calling form as a Control</param>
         internal static void DisplayHelpDocument(Control parent)
         {
-            if (!File.Exists(HELP_FILE_NAME))
+            string helpFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, HELP_FILE_NAME);
+            if (!File.Exists(helpFile))
             {
                 MessageManager.ShowErrorMessage("User Consent Tool help file does not exist.", "Help File Not Found");
                 return;
             }
-            // The relative name resolves against the current working directory, not the
-            // executable's folder.
-            Help.ShowHelp(parent, HELP_FILE_NAME);
+            Help.ShowHelp(parent, helpFile);
         }
 
         /// <summary>

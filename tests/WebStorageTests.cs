@@ -259,6 +259,16 @@ public class WebStorageTests : IClassFixture<AmtDeviceFixture>, IDisposable
         }
     }
 
+    [Fact]
+    public void Kerberos_TakesAnEmptyAccount()
+    {
+        using (WebStorageConnection connection = new WebStorageConnection("amt.example.com", "", new SecureString(), false, AuthenticationScheme.Kerberos))
+        {
+            Assert.Equal(AuthenticationScheme.Kerberos, connection.Authentication);
+            Assert.Equal("", connection.UserName);
+        }
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]

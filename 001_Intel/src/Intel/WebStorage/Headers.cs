@@ -140,32 +140,40 @@ namespace Intel.WebStorage
             sb.Append("<headers>");
             if (!string.IsNullOrEmpty(this.ContentType))
             {
-                sb.Append("<h>Content-Type:" + this.ContentType + "</h>");
+                sb.Append("<h>Content-Type:" + Escape(this.ContentType) + "</h>");
             }
             if (!string.IsNullOrEmpty(this.ContentEncoding))
             {
-                sb.Append("<h>Content-Encoding:" + this.ContentEncoding + "</h>");
+                sb.Append("<h>Content-Encoding:" + Escape(this.ContentEncoding) + "</h>");
             }
             if (!string.IsNullOrEmpty(this.ContentDisposition))
             {
-                sb.Append("<h>Content-Disposition:" + this.ContentDisposition + "</h>");
+                sb.Append("<h>Content-Disposition:" + Escape(this.ContentDisposition) + "</h>");
             }
             if (!string.IsNullOrEmpty(this.CacheControl))
             {
-                sb.Append("<h>Cache-Control:" + this.CacheControl + "</h>");
+                sb.Append("<h>Cache-Control:" + Escape(this.CacheControl) + "</h>");
             }
             if (!string.IsNullOrEmpty(this.XFrameOptions))
             {
-                sb.Append("<h>X-Frame-Options:" + this.XFrameOptions + "</h>");
+                sb.Append("<h>X-Frame-Options:" + Escape(this.XFrameOptions) + "</h>");
             }
             sb.Append("</headers>");
 
             if (!string.IsNullOrEmpty(this.Link))
             {
-                sb.Append("<link>" + this.Link + "</link>");
+                sb.Append("<link>" + Escape(this.Link) + "</link>");
             }
             sb.Append("</metadata>");
             return sb.ToString();
+        }
+
+        /// <summary>
+        /// Escapes the XML markup characters of a metadata value.
+        /// </summary>
+        private static string Escape(string value)
+        {
+            return value.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
         }
 
         /// <summary>

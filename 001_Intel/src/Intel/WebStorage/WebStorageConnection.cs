@@ -109,6 +109,7 @@ namespace Intel.WebStorage
         public WebStorageConnection(string host, string username, SecureString pwd, bool secure, AuthenticationScheme authenticationScheme, bool acceptSelfSignedCert = false)
         {
             _options = new WebStorageConnectionOptions();
+            Authentication = authenticationScheme;
             Host = host;
             UserName = username;
             Password = pwd;
@@ -117,7 +118,6 @@ namespace Intel.WebStorage
                 _options.ServerCertificateValidationCallback = SelfSignedCertificateCallback;
             }
             Secure = secure;
-            Authentication = authenticationScheme;
             SetContentTypeOptions();
         }
 
@@ -191,7 +191,7 @@ namespace Intel.WebStorage
                 {
                     if (Authentication == AuthenticationScheme.Kerberos)
                     {
-                        _changed = _changed || _password.Length > 0;
+                        _changed = _changed || _password?.Length > 0;
                         _password?.Dispose();
                         _password = new SecureString();
                         return;

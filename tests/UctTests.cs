@@ -101,6 +101,21 @@ public class UctTests : IDisposable
     }
 
     [Fact]
+    public void DisposedTargetSystemPollsNoMore()
+    {
+        using (var device = new StandIn())
+        {
+            Connect();
+            logic.Disconnect();
+            new TargetSystem(logic).Dispose();
+            Thread.Sleep(2000);
+            int polls = Regex.Matches(device.Output, "Get CIM_AssociatedPowerManagementService").Count;
+            Thread.Sleep(2000);
+            Assert.Equal(polls, Regex.Matches(device.Output, "Get CIM_AssociatedPowerManagementService").Count);
+        }
+    }
+
+    [Fact]
     public void ConsentIsStartedTheDisplayedCodeSentAndCancelled()
     {
         using (var device = new StandIn())
@@ -189,7 +204,10 @@ public class UctTests : IDisposable
             Assert.Equal(Resources.SET_TIMEOUT_NOTSUPPRTED_ERROR, Fails(() => logic.SetCodeTimeout("60")));
             logic.SetNextDefaultMonitor();
             Assert.Equal("Secondary", logic.GetSystemProperties()["DefaultMonitor"]);
+            logic.Disconnect();
         }
+        using (new StandIn("--version", "11"))
+            Assert.Equal("Failed to compare versions. Check if the versions are in a correct format.", Fails(Connect().SetNextDefaultMonitor));
     }
 
     [Fact]

@@ -24,6 +24,8 @@ namespace UCT
 
         private LogicLayer _logicLayer;
 
+        private bool _disposed;
+
         public PowerOperations PowerOperation { get; set; }
 
         public UCTOperations UctOperation { get; set; }
@@ -80,9 +82,7 @@ namespace UCT
             }
             catch (Exception ex)
             {
-                // Only the inner exception's message is kept, so the exception must have an inner
-                // one; without it the catch throws a NullReferenceException instead.
-                throw new UCTException(ex.InnerException.Message);
+                throw new UCTException((ex.InnerException ?? ex).Message);
             }
         }
 
@@ -145,7 +145,7 @@ namespace UCT
             }
             catch (Exception ex)
             {
-                throw new UCTException(ex.InnerException.Message);
+                throw new UCTException((ex.InnerException ?? ex).Message);
             }
         }
 
@@ -158,7 +158,7 @@ namespace UCT
             }
             catch (Exception ex)
             {
-                throw new UCTException(ex.InnerException.Message);
+                throw new UCTException((ex.InnerException ?? ex).Message);
             }
         }
 
@@ -171,7 +171,7 @@ namespace UCT
             }
             catch (Exception ex)
             {
-                throw new UCTException(ex.InnerException.Message);
+                throw new UCTException((ex.InnerException ?? ex).Message);
             }
 
         }
@@ -184,7 +184,7 @@ namespace UCT
             }
             catch (Exception ex)
             {
-                throw new UCTException(ex.InnerException.Message);
+                throw new UCTException((ex.InnerException ?? ex).Message);
             }
         }
 
@@ -197,7 +197,7 @@ namespace UCT
             }
             catch (Exception ex)
             {
-                throw new UCTException(ex.InnerException.Message);
+                throw new UCTException((ex.InnerException ?? ex).Message);
             }
         }
 
@@ -212,7 +212,7 @@ namespace UCT
             }
             catch (Exception ex)
             {
-                throw new UCTException(ex.InnerException.Message);
+                throw new UCTException((ex.InnerException ?? ex).Message);
             }
         }
 
@@ -231,7 +231,7 @@ namespace UCT
             }
             catch (Exception ex)
             {
-                throw new UCTException(ex.InnerException.Message);
+                throw new UCTException((ex.InnerException ?? ex).Message);
             }
         }
 
@@ -250,7 +250,7 @@ namespace UCT
             catch (Exception ex)
             {
                 // This wrapper keeps the outer message, unlike the others, which use the inner
-                // exception's message.
+                // exception's message when there is one.
                 throw new UCTException(ex.Message);
             }
         }
@@ -261,7 +261,8 @@ namespace UCT
             // or 80 s to check it.
             this.UctOperation.connected = this.PowerOperation.connected = this.WirelessOperation.connected = connected;
             // Wireless polling starts only on reconnect with the wireless interface selected, and
-            // the port reference is set up before the loop needs it.
+            // the port reference is set up before the loop needs it; the new poller replaces any
+            // earlier one.
             if (connected && Configuration.InterfaceSettings.GetInstance().LinkInterface == LinkInterface.Wireless)
             {
                 this.WirelessOperation.InitWirelessService();
@@ -277,7 +278,7 @@ namespace UCT
             }
             catch (Exception ex)
             {
-                throw new UCTException(ex.InnerException.Message);
+                throw new UCTException((ex.InnerException ?? ex).Message);
             }
         }
 
@@ -291,7 +292,7 @@ namespace UCT
             }
             catch (Exception ex)
             {
-                throw new UCTException(ex.InnerException.Message);
+                throw new UCTException((ex.InnerException ?? ex).Message);
             }
         }
 
@@ -304,7 +305,7 @@ namespace UCT
             }
             catch (Exception ex)
             {
-                throw new UCTException(ex.InnerException.Message);
+                throw new UCTException((ex.InnerException ?? ex).Message);
             }
         }
 
@@ -317,7 +318,7 @@ namespace UCT
             }
             catch (Exception ex)
             {
-                throw new UCTException(ex.InnerException.Message);
+                throw new UCTException((ex.InnerException ?? ex).Message);
             }
         }
 
@@ -330,7 +331,7 @@ namespace UCT
             }
             catch (Exception ex)
             {
-                throw new UCTException(ex.InnerException.Message);
+                throw new UCTException((ex.InnerException ?? ex).Message);
             }
         }
 
@@ -383,7 +384,7 @@ namespace UCT
             GC.SuppressFinalize(this);
         }
         /// <summary>
-        /// Only unsubscribes the event handlers; the polling threads keep running after Dispose.
+        /// Unsubscribes the event handlers and ends the polling threads at their next wake.
         /// </summary>
         private void Dispose(bool disposing)
         {
@@ -393,6 +394,7 @@ namespace UCT
                 this.PowerOperation.PowerStateChangedEvent -= PowerStateChangedEvent;
                 this.WirelessOperation.WirelessLinkChangedEvent -= _wirelessOperation_WirelessLinkChangedEvent;
             }
+            _disposed = true;
         }
 
         public class PowerOperations
@@ -435,7 +437,7 @@ namespace UCT
             public void GetPowerState(object stateinfo)
             {
                 uint logErrors = 0;
-                while (true)
+                while (!_parent._disposed)
                 {
                     if (connected)
                     {
@@ -621,7 +623,7 @@ namespace UCT
             public void GetOptInState(object stateinfo)
             {
                 uint logErrors = 0;
-                while (true)
+                while (!_parent._disposed)
                 {
                     if (connected)
                     {
@@ -776,9 +778,15 @@ namespace UCT
                 return false;
             }
 
+            /// <summary>
+            /// Counts the wireless pollers started; only the newest polls, an older one ends at its
+            /// next wake.
+            /// </summary>
+            private int _pollers;
+
             public void StartThread()
             {
-                ThreadPool.QueueUserWorkItem(GetWirelessLinkState);
+                ThreadPool.QueueUserWorkItem(GetWirelessLinkState, ++_pollers);
             }
 
             public bool CheckAMTWirelessLink()
@@ -802,11 +810,11 @@ namespace UCT
 
             public uint SetLinkPreference(LinkControl link, uint timeout)
             {
-                _ethernetPortService = _ethernetPortEPR.CreateMethodInput("SetLinkPreference");
-                _ethernetPortService.SetProperty("LinkPreference", Convert.ToUInt16(link).ToString());
-                _ethernetPortService.SetProperty("Timeout", timeout.ToString());
-                _ethernetPortService = _ethernetPortEPR.InvokeMethod(_ethernetPortService);
-                return Convert.ToUInt32(_ethernetPortService.GetProperty("ReturnValue").ToString());
+                IManagedInstance input = _ethernetPortEPR.CreateMethodInput("SetLinkPreference");
+                input.SetProperty("LinkPreference", Convert.ToUInt16(link).ToString());
+                input.SetProperty("Timeout", timeout.ToString());
+                IManagedInstance output = _ethernetPortEPR.InvokeMethod(input);
+                return Convert.ToUInt32(output.GetProperty("ReturnValue").ToString());
             }
 
             public WirelessProfilesState GetWirelessProfilesState()
@@ -841,7 +849,7 @@ namespace UCT
             public void GetWirelessLinkState(object stateinfo)
             {
                 uint logerrors = 0;
-                for (; ; )
+                while ((int)stateinfo == _pollers && !_parent._disposed)
                 {
                     // The flag is cleared every cycle, so an event is raised only for a change
                     // found in this poll.
@@ -942,9 +950,9 @@ namespace UCT
 
             internal uint RestoreLinkProtection()
             {
-                this._ethernetPortService = _ethernetPortEPR.CreateMethodInput("RestoreLinkProtection");
-                this._ethernetPortService = _ethernetPortEPR.InvokeMethod(_ethernetPortService);
-                return Convert.ToUInt32(_ethernetPortService.GetProperty("ReturnValue").ToString());
+                IManagedInstance input = _ethernetPortEPR.CreateMethodInput("RestoreLinkProtection");
+                IManagedInstance output = _ethernetPortEPR.InvokeMethod(input);
+                return Convert.ToUInt32(output.GetProperty("ReturnValue").ToString());
             }
 
             private string GetCoreVersion()

@@ -212,7 +212,7 @@ namespace UCT
             return Run(() =>
             {
                 WriteLog(LogLevel.BASIC, reboot ? Resources.GRACEFUL_REBOOT_LOG_MESSAGE : Resources.GRACEFUL_SHUTDOWN_LOG_MESSAGE, LogInteraction.Information);
-                if (!_targetSystem.PerfomGracefulShutDown(reboot))
+                if (!_targetSystem.PerformGracefulShutdown(reboot))
                     throw new UCTException(string.Format(Resources.GRACEFUL_SHUTDOWN_FAILED, string.Empty));
                 return Resources.OPERATION_COMPLETED_SUCCESSFULLY;
             });

@@ -11,7 +11,7 @@ namespace UCT
     public class TargetSystem : IDisposable
     {
         private const uint LinkTimeoutSeconds = 30;
-        private const string SupportOpInTimeOut = "6.2.0";
+        private const string SupportOptInTimeout = "6.2.0";
         private const string Support3Displays = "8.0";
         private const string SupportLinkProtection = "8.1.0";
         private WsmanConnection _wsmanConnection;
@@ -47,7 +47,7 @@ namespace UCT
             _logicLayer = logicLayer;
             this.UctOperation.OptInChangedEvent += OptInChangedEvent;
             this.PowerOperation.PowerStateChangedEvent += PowerStateChangedEvent;
-            this.WirelessOperation.WirelessLinkChangedEvent += _wirelessOperation_WirelessLinkChangedEvent;
+            this.WirelessOperation.WirelessLinkChangedEvent += WirelessLinkChangedEvent;
             this.PowerOperation.StartThread();
             this.UctOperation.StartThread();
 
@@ -57,7 +57,7 @@ namespace UCT
                 this.WirelessOperation.StartThread();
         }
 
-        private void _wirelessOperation_WirelessLinkChangedEvent()
+        private void WirelessLinkChangedEvent()
         {
             _logicLayer.UpdateWirelessDetails(this.WirelessOperation.LinkControl, this.WirelessOperation.LinkPreference);
         }
@@ -72,12 +72,12 @@ namespace UCT
                 Dictionary<string, string> initParams = Merge(this.PowerOperation.GetPowerParameters(), this.UctOperation.GetUCTParameters());
                 _logicLayer.WriteLog(LogLevel.DETAILED, "Getting system properties.", LogInteraction.FWOperation);
                 // The later Add calls throw if a merged key already uses the same name.
-                IManagedInstance softwareIdectityCore = _wsmanConnection.NewReference("SELECT * FROM CIM_SoftwareIdentity WHERE InstanceID='AMT FW Core Version'").Get();
-                initParams.Add("CodeVersion", softwareIdectityCore.GetProperty("VersionString").ToString());
-                softwareIdectityCore = _wsmanConnection.NewReference("SELECT * FROM CIM_SoftwareIdentity WHERE InstanceID='Build Number'").Get();
-                initParams.Add("VersionString", softwareIdectityCore.GetProperty("VersionString").ToString());
-                IManagedInstance GeneralSettings = _wsmanConnection.NewReference("AMT_GeneralSettings").Get();
-                initParams.Add("HostName", GeneralSettings.GetProperty("HostName").ToString());
+                IManagedInstance softwareIdentityCore = _wsmanConnection.NewReference("SELECT * FROM CIM_SoftwareIdentity WHERE InstanceID='AMT FW Core Version'").Get();
+                initParams.Add("CodeVersion", softwareIdentityCore.GetProperty("VersionString").ToString());
+                softwareIdentityCore = _wsmanConnection.NewReference("SELECT * FROM CIM_SoftwareIdentity WHERE InstanceID='Build Number'").Get();
+                initParams.Add("VersionString", softwareIdentityCore.GetProperty("VersionString").ToString());
+                IManagedInstance generalSettings = _wsmanConnection.NewReference("AMT_GeneralSettings").Get();
+                initParams.Add("HostName", generalSettings.GetProperty("HostName").ToString());
                 return initParams;
             }
             catch (Exception ex)
@@ -96,9 +96,9 @@ namespace UCT
             _logicLayer.UpdateOptInState(this.UctOperation.OptInState);
         }
 
-        private static Dictionary<TKEY, TValue> Merge<TKEY, TValue>(params Dictionary<TKEY, TValue>[] dictionaries)
+        private static Dictionary<TKey, TValue> Merge<TKey, TValue>(params Dictionary<TKey, TValue>[] dictionaries)
         {
-            var result = new Dictionary<TKEY, TValue>();
+            var result = new Dictionary<TKey, TValue>();
 
             foreach (var dictionary in dictionaries)
             {
@@ -241,11 +241,11 @@ namespace UCT
             this.UctOperation.SetOptInTimeout(time);
         }
 
-        internal bool PerfomGracefulShutDown(bool reboot)
+        internal bool PerformGracefulShutdown(bool reboot)
         {
             try
             {
-                return this.PowerOperation.GreacfulShutDown(reboot);
+                return this.PowerOperation.GracefulShutdown(reboot);
             }
             catch (Exception ex)
             {
@@ -392,7 +392,7 @@ namespace UCT
             {
                 this.UctOperation.OptInChangedEvent -= OptInChangedEvent;
                 this.PowerOperation.PowerStateChangedEvent -= PowerStateChangedEvent;
-                this.WirelessOperation.WirelessLinkChangedEvent -= _wirelessOperation_WirelessLinkChangedEvent;
+                this.WirelessOperation.WirelessLinkChangedEvent -= WirelessLinkChangedEvent;
             }
             _disposed = true;
         }
@@ -488,13 +488,13 @@ namespace UCT
             public uint ChangePowerState(PowerState state)
             {
                 IManagedReference powerManagementServiceRef = _wsmanConnection.NewReference("SELECT * FROM CIM_PowerManagementService WHERE Name='Intel(r) AMT Power Management Service'");
-                IManagedInstance powerManagementInstanse = powerManagementServiceRef.Get();
+                IManagedInstance powerManagementInstance = powerManagementServiceRef.Get();
                 IManagedReference computerSystemEPR = _wsmanConnection.NewReference("SELECT * FROM CIM_ComputerSystem WHERE Name='ManagedSystem'");
-                powerManagementInstanse = powerManagementServiceRef.CreateMethodInput("RequestPowerStateChange");
-                powerManagementInstanse.SetProperty("PowerState", Convert.ToUInt32(state).ToString());
-                powerManagementInstanse.SetProperty("ManagedElement", computerSystemEPR);
-                powerManagementInstanse = powerManagementServiceRef.InvokeMethod(powerManagementInstanse);
-                uint returnValue = uint.Parse(powerManagementInstanse.GetProperty("ReturnValue").ToString());
+                powerManagementInstance = powerManagementServiceRef.CreateMethodInput("RequestPowerStateChange");
+                powerManagementInstance.SetProperty("PowerState", Convert.ToUInt32(state).ToString());
+                powerManagementInstance.SetProperty("ManagedElement", computerSystemEPR);
+                powerManagementInstance = powerManagementServiceRef.InvokeMethod(powerManagementInstance);
+                uint returnValue = uint.Parse(powerManagementInstance.GetProperty("ReturnValue").ToString());
                 // The event is reset only after the firmware has answered, then held for 20
                 // seconds; all three pollers wait on it, so polling pauses for that whole time.
                 // Callers of this method block for the same 20 seconds.
@@ -504,7 +504,7 @@ namespace UCT
                 return returnValue;
             }
 
-            public bool GreacfulShutDown(bool reboot)
+            public bool GracefulShutdown(bool reboot)
             {
                 LogManager.WriteOperation(LogLevel.DETAILED, "Attempting graceful shutdown", LogInteraction.FWOperation);
                 PowerState state = reboot ? PowerState.GracefulReset : PowerState.GracefulOff;
@@ -682,7 +682,7 @@ namespace UCT
 
             public bool CheckOptInTimeoutSupport()
             {
-                return Utilities.CompareVersions(GetCoreVersion(), SupportOpInTimeOut) >= 0;
+                return Utilities.CompareVersions(GetCoreVersion(), SupportOptInTimeout) >= 0;
             }
 
             public bool CheckThirdScreenSupport()
@@ -713,7 +713,7 @@ namespace UCT
 
             private string GetCoreVersion()
             {
-                IManagedReference softwareIdentityEPR = (_wsmanConnection.NewReference("SELECT * FROM CIM_SoftwareIdentity WHERE InstanceID='AMT FW Core Version'"));
+                IManagedReference softwareIdentityEPR = _wsmanConnection.NewReference("SELECT * FROM CIM_SoftwareIdentity WHERE InstanceID='AMT FW Core Version'");
                 IManagedInstance amtFWCoreSoftwareIdentityInstance = softwareIdentityEPR.Get();
                 return amtFWCoreSoftwareIdentityInstance.GetProperty("VersionString").ToString();
             }
@@ -819,8 +819,8 @@ namespace UCT
 
             public WirelessProfilesState GetWirelessProfilesState()
             {
-                int count = 0;
                 int countIT = 0;
+                int countUser = 0;
                 IWsmanEnumeration it = _wsmanConnection.NewReference("CIM_WiFiEndpointSettings").Enumerate("http://schemas.dmtf.org/wbem/wsman/1/wsman/SelectorFilter", null);
                 // Without any profile the result is None, so the count checks below always see at
                 // least one item.
@@ -829,27 +829,27 @@ namespace UCT
 
                 foreach (IWsmanItem item in it)
                 {
-                    // Profiles whose InstanceID contains the user-settings marker go into countIT;
-                    // all others go into count.
+                    // Profiles whose InstanceID contains the user-settings marker go into countUser;
+                    // all others go into countIT.
                     if (item.Object.GetProperty("InstanceID").ToString().Contains(InstanceIDUser))
-                        countIT++;
+                        countUser++;
                     else
-                        count++;
+                        countIT++;
                 }
                 // With both counts above zero the result is BothITAndUserProfiles; only one kind
                 // present gives that kind's state.
-                if (count == 0)
+                if (countIT == 0)
                     return WirelessProfilesState.UserProfiles;
-                else if (countIT != 0)
+                else if (countUser != 0)
                     return WirelessProfilesState.BothITAndUserProfiles;
                 else
                     return WirelessProfilesState.ITProfiles;
             }
 
-            public void GetWirelessLinkState(object stateinfo)
+            public void GetWirelessLinkState(object poller)
             {
-                uint logerrors = 0;
-                while ((int)stateinfo == _pollers && !_parent._disposed)
+                uint logErrors = 0;
+                while ((int)poller == _pollers && !_parent._disposed)
                 {
                     // The flag is cleared every cycle, so an event is raised only for a change
                     // found in this poll.
@@ -861,16 +861,16 @@ namespace UCT
                         {
                             _parent._manualResetEvent.WaitOne();
                             _ethernetPortService = _ethernetPortEPR.Get();
-                            logerrors = logerrors == 0 ? logerrors : --logerrors;
+                            logErrors = logErrors == 0 ? logErrors : --logErrors;
 
                             if ((int)this.LinkControl != (int)Convert.ToUInt32(_ethernetPortService.GetProperty("LinkControl").ToString()))
                             {
-                                this.LinkControl = (LinkControl)(int)Convert.ToUInt32(_ethernetPortService.GetProperty("LinkControl").ToString());
+                                this.LinkControl = (LinkControl)Convert.ToUInt32(_ethernetPortService.GetProperty("LinkControl").ToString());
                                 _changed = true;
                             }
                             if ((int)LinkPreference != (int)Convert.ToUInt32(_ethernetPortService.GetProperty("LinkPreference").ToString()))
                             {
-                                LinkPreference = (LinkControl)(int)Convert.ToUInt32(_ethernetPortService.GetProperty("LinkPreference").ToString());
+                                LinkPreference = (LinkControl)Convert.ToUInt32(_ethernetPortService.GetProperty("LinkPreference").ToString());
                                 _changed = true;
                             }
                             if (_changed && WirelessLinkChangedEvent != null)
@@ -879,11 +879,11 @@ namespace UCT
                         }
                         catch (Exception)
                         {
-                            if ((++logerrors) == 3)
+                            if ((++logErrors) == 3)
                             {
                                 this.LinkControl = LinkControl.None;
                                 LinkPreference = LinkControl.None;
-                                logerrors = 0;
+                                logErrors = 0;
                                 if (WirelessLinkChangedEvent != null)
                                     WirelessLinkChangedEvent();
                             }

@@ -30,7 +30,7 @@ namespace UCT.Utils
     public delegate void Connection_D();
     public delegate void Operation_D();
 
-    public delegate void MoveFocusToCodeFrameDelagate();
+    public delegate void MoveFocusToCodeFrameDelegate();
     public delegate void ChangeConnectionIcon_D(bool connected);
     public delegate void AdvancePanelDelegate(bool connected);
 

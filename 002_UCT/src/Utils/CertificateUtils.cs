@@ -45,7 +45,7 @@ namespace UCT.Utils
         /// </summary>
         private static bool DisplayWarningWindow()
         {
-            bool userSelectedok;
+            bool userSelectedOk;
             using (var warnForm = new CertWarning(description))
             {
                 // Only DialogResult.Yes counts as consent; closing the window or any other button
@@ -53,18 +53,18 @@ namespace UCT.Utils
                 var result = warnForm.ShowDialog();
                 if (result == DialogResult.Yes)
                 {
-                    userSelectedok = true;
+                    userSelectedOk = true;
                     // Set only on consent, so callers can tell a connection the user accepted
                     // despite the mismatch.
                     UnsecureConnection = true;
                 }
                 else
                 {
-                    userSelectedok = false;
+                    userSelectedOk = false;
                 }
             }
 
-            return userSelectedok;
+            return userSelectedOk;
         }
 
     }

@@ -74,7 +74,7 @@ namespace UCT.Utils
         /// </summary>
         /// <param name="amtversion">The device's version</param>
         /// <param name="version">The version to be compared</param>
-        /// <returns>An integer indicating whether version is higher/eqaual/lower to device's version</returns>
+        /// <returns>An integer indicating whether version is higher/equal/lower to device's version</returns>
         public static int CompareVersions(string amtversion, string version)
         {
             // Version needs two to four numeric parts, so "11.8.50" parses but "11" or "11.8-beta"
@@ -114,7 +114,7 @@ namespace UCT.Utils
                     // short name can match several.
                     if (c.Subject.Contains(clientCert))
                     {
-                        //checking for certificates with Client Authenticaton OIDs.
+                        //checking for certificates with Client Authentication OIDs.
                         var extensionEnum = c.Extensions.GetEnumerator();
                         while (extensionEnum.MoveNext())
                         {
@@ -151,7 +151,7 @@ namespace UCT.Utils
                     var c = clientenum.Current;
                     if (c.Subject.Contains(clientCert))
                     {
-                        //checking for certificates with Client Authenticaton OIDs.
+                        //checking for certificates with Client Authentication OIDs.
                         var extensionEnum = c.Extensions.GetEnumerator();
                         while (extensionEnum.MoveNext())
                         {

@@ -41,7 +41,7 @@ namespace Intel.WebStorage
         {
             // Starts at the default so TimeOut is valid without ever calling the setter.
             _timeout = DEFAULT_TIME_OUT;
-            _clientCertificareCN = null;
+            _clientCertificateCN = null;
             _clientCert = null;
             _proxyAddress = null;
             _proxyUser = null;
@@ -72,10 +72,10 @@ namespace Intel.WebStorage
         /// <summary>
         /// Common name of the certificate to be used on SSL authentication
         /// </summary>
-        private string _clientCertificareCN;
+        private string _clientCertificateCN;
         public string ClientCertificateCommonName
         {
-            get { return _clientCertificareCN; }
+            get { return _clientCertificateCN; }
             set
             {
                 // Null or empty skips the store lookup and just clears the common name, leaving
@@ -93,7 +93,7 @@ namespace Intel.WebStorage
                     // both fields unchanged.
                     ClientCertificate = getCertFromStore(value)[0];
                 }
-                _clientCertificareCN = value;
+                _clientCertificateCN = value;
             }
         }
 
@@ -108,7 +108,7 @@ namespace Intel.WebStorage
             {
                 // Setting a certificate directly forgets any common name, so the name is only kept
                 // when it came from a lookup.
-                _clientCertificareCN = null;
+                _clientCertificateCN = null;
                 _clientCert = value;
             }
         }

@@ -50,20 +50,20 @@ namespace Common.Utils
         /// <returns>SecureString.</returns>
         public static SecureString ConvertByteArrayToSecureString(this byte[] arrayToConvert)
         {
-            var BSTR = IntPtr.Zero;
+            var bstr = IntPtr.Zero;
             if (arrayToConvert.Length == 0)
             {
                 throw new ArgumentException("Password is empty");
             }
 
-            BSTR = Marshal.StringToBSTR(ENCODING.GetString(arrayToConvert));
+            bstr = Marshal.StringToBSTR(ENCODING.GetString(arrayToConvert));
             try
             {
-                return ConvertToSecureString(Marshal.PtrToStringBSTR(BSTR));
+                return ConvertToSecureString(Marshal.PtrToStringBSTR(bstr));
             }
             finally
             {
-                Marshal.ZeroFreeBSTR(BSTR);
+                Marshal.ZeroFreeBSTR(bstr);
                 GC.Collect();
             }
         }
@@ -100,19 +100,19 @@ namespace Common.Utils
         /// <returns>String representation of the password.</returns>
         public static string ConvertToString(this SecureString password)
         {
-            var str = IntPtr.Zero;
+            var bstr = IntPtr.Zero;
             if (password == null)
             {
                 throw new ArgumentNullException("Password is empty");
             }
-            str = Marshal.SecureStringToBSTR(password);
+            bstr = Marshal.SecureStringToBSTR(password);
             try
             {
-                return Marshal.PtrToStringBSTR(str);
+                return Marshal.PtrToStringBSTR(bstr);
             }
             finally
             {
-                Marshal.ZeroFreeBSTR(str);
+                Marshal.ZeroFreeBSTR(bstr);
             }
         }
 
@@ -140,17 +140,17 @@ namespace Common.Utils
         /// <returns> true if the given value has the same value as the current value created by instance of SecureString. </returns>
         public static bool ValueEquals(this SecureString password, SecureString value)
         {
+            var passwordPtr = IntPtr.Zero;
             var valuePtr = IntPtr.Zero;
-            var encryptValPre = IntPtr.Zero;
 
             try
             {
                 // marshal
-                valuePtr = Marshal.SecureStringToBSTR(password);
-                encryptValPre = Marshal.SecureStringToBSTR(value);
+                passwordPtr = Marshal.SecureStringToBSTR(password);
+                valuePtr = Marshal.SecureStringToBSTR(value);
 
-                int bstr1_len = Marshal.ReadInt32(valuePtr, -4);
-                int bstr2_len = Marshal.ReadInt32(encryptValPre, -4);
+                int bstr1_len = Marshal.ReadInt32(passwordPtr, -4);
+                int bstr2_len = Marshal.ReadInt32(valuePtr, -4);
 
                 if (bstr1_len != bstr2_len)
                 {
@@ -159,8 +159,8 @@ namespace Common.Utils
 
                 for (int x = 0; x < bstr1_len; x++)
                 {
-                    byte b1 = Marshal.ReadByte(valuePtr, x);
-                    byte b2 = Marshal.ReadByte(encryptValPre, x);
+                    byte b1 = Marshal.ReadByte(passwordPtr, x);
+                    byte b2 = Marshal.ReadByte(valuePtr, x);
 
                     if (b1 != b2)
                     {
@@ -172,14 +172,14 @@ namespace Common.Utils
             }
             finally
             {
+                if (passwordPtr != IntPtr.Zero)
+                {
+                    Marshal.ZeroFreeBSTR(passwordPtr);
+                }
+
                 if (valuePtr != IntPtr.Zero)
                 {
                     Marshal.ZeroFreeBSTR(valuePtr);
-                }
-
-                if (encryptValPre != IntPtr.Zero)
-                {
-                    Marshal.ZeroFreeBSTR(encryptValPre);
                 }
             }
         }
